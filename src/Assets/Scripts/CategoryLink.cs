@@ -1,0 +1,8 @@
+using UnityEngine;
+using TMPro;
+
+public class CategoryLink : MonoBehaviour
+{
+    public TMP_Text categoryTitle;
+    public Transform gameContainer;
+}
