@@ -81,6 +81,7 @@ public class GameManager : MonoBehaviour
     public Transform downloadDataContainer;
     public Button downloadButton;
     public Slider downloadSumSlider;
+    public DownloadSpeedGraph downloadSpeedGraph;
     public float lerpSpeed;
     
     [HideInInspector]

@@ -71,7 +71,7 @@ public class PopupManager : MonoBehaviour
         
         playButton.gameObject.SetActive(state.Item1 == State.NoNeed || (state.Item1 == State.NeedUpdate && !GameManager.IsOnline));
         updateButton.gameObject.SetActive(state.Item1 == State.NeedUpdate && GameManager.IsOnline);
-        downloadButton.gameObject.SetActive(state.Item1 == State.NotDownloaded && GameManager.IsOnline);
+        downloadButton.gameObject.SetActive(state.Item1 == State.NeedDownload && GameManager.IsOnline);
     }
 
     private void NextPopup()

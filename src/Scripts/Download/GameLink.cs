@@ -148,6 +148,8 @@ public class GameLink : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 
     public void OpenGamePage()
     {
+        GameManager.Instance.SetGamePage(gameData);
+        MenuManager.Instance.OpenMenu("GamePage");
     }
     
     #endregion

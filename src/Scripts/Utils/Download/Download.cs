@@ -132,6 +132,8 @@ public static class Download
             var operation = webRequest.SendWebRequest();
             
             var totalSize = 0L;
+            var lastBytes = 0L;
+            var lastTime = Time.time;
             while (!operation.isDone)
             {
                 if (webRequest.downloadedBytes > 0 && totalSize == 0)
@@ -148,6 +150,12 @@ public static class Download
                 var progress = totalSize > 0 ? ((float)downloadedBytes / totalSize) * 100f : 0;
                 
                 downloadData.SetProgress(progress);
+                if (Time.time > lastTime)
+                {
+                    GameManager.Instance.downloadSpeedGraph.AddSpeedPoint((downloadedBytes - lastBytes) / (Time.time - lastTime));
+                    lastBytes = downloadedBytes;
+                    lastTime = Time.time;
+                }
                 yield return GameManager.Instance.downloadProgressUpdateRate == 0 ? null : new WaitForSeconds(GameManager.Instance.downloadProgressUpdateRate);
             }
             
@@ -319,7 +327,7 @@ public static class Download
                 
                 if (name == filePath)
                 {
-                    return System.Tuple.Create(version == fileVersion.ToLower() ? State.Downloaded : State.NeedUpdate, version, fileVersion);
+                    return System.Tuple.Create(version == fileVersion.ToLower() ? State.NoNeed : State.NeedUpdate, version, fileVersion);
                 }
             }
         }

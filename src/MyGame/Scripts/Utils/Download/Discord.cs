@@ -142,3 +142,15 @@ public static class Discord
         public string text { get; set; }
     }
 }
+
+// Corps du webhook : Discord attend {"embeds": [...]}
+[System.Serializable]
+public class h<T>
+{
+    public T embeds { get; set; }
+
+    public h(T embeds)
+    {
+        this.embeds = embeds;
+    }
+}
