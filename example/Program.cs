@@ -56,6 +56,7 @@ public static class Program
         buttonAnim.gameObject.AddComponent<Image>();
         buttonAnim.text = Text("Label", buttonAnim.transform, label);
         buttonAnim.lerpMinMaxText = new Vector2(24, 28);
+        buttonAnim.text.fontSize = 24;
         return buttonAnim;
     }
 

@@ -38,14 +38,21 @@ public class StubServer
         listener.Start();
         new Thread(() =>
         {
-            while (listener.IsListening)
+            try
             {
-                try
+                while (true)
                 {
                     var context = listener.GetContext();
-                    ThreadPool.QueueUserWorkItem(_ => Answer(context));
+                    new Thread(() =>
+                    {
+                        try { Answer(context); }
+                        catch (Exception e) when (e is HttpListenerException or ObjectDisposedException or IOException) { }
+                    }) { IsBackground = true }.Start();
                 }
-                catch (Exception) when (!listener.IsListening) { }
+            }
+            catch (Exception e) when (e is HttpListenerException or ObjectDisposedException or InvalidOperationException)
+            {
+                // Arrêté
             }
         }) { IsBackground = true }.Start();
     }
@@ -69,7 +76,7 @@ public class StubServer
         Console.WriteLine($"[serveur] {request.HttpMethod} {string.Join('/', path)} -> {status}");
         if (path[0] == "api" && path[1] == "webhooks") Console.WriteLine("[serveur] webhook reçu : " + body);
         if (status != 200) context.Response.StatusCode = status;
-        try { context.Response.Close(); } catch (HttpListenerException) { }
+        context.Response.Close();
     }
 
     private int Route(string method, string[] path, string body, HttpListenerResponse response)

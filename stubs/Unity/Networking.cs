@@ -133,7 +133,7 @@ namespace UnityEngine.Networking
             {
                 Fail(Result.ConnectionError, "Cannot resolve destination host");
             }
-            catch (HttpRequestException e) when (response == null)
+            catch (HttpRequestException) when (response == null)
             {
                 Fail(Result.ConnectionError, "Cannot connect to destination host");
             }

@@ -86,6 +86,7 @@ public class PopupManager : MonoBehaviour
             return;
         }
         
+        isShowingPopup = false;
         ShowPopup();
     }
 
