@@ -34,7 +34,7 @@ namespace UnityEngine
         {
             lock (sync)
             {
-                Console.WriteLine(type == LogType.Log ? message : $"[{type}] {message}");
+                Console.WriteLine(type == LogType.Log ? message : type == LogType.Exception ? $"[{type}] {message}\n{stackTrace}" : $"[{type}] {message}");
                 Application.Raise(message, stackTrace ?? "", type);
             }
         }

@@ -251,7 +251,6 @@ namespace UnityEngine.U2D
         public void InsertPointAt(int index, Vector3 point) => points.Insert(index, (point, 1f));
         public void SetPosition(int index, Vector3 point) => points[index] = (point, points[index].height);
         public void SetHeight(int index, float height) => points[index] = (points[index].position, height);
-        public Vector3 GetPosition(int index) => points[index].position;
     }
 
     public class SpriteShapeController : Behaviour
