@@ -41,6 +41,7 @@ namespace UnityEngine.Networking
         private readonly HttpRequestMessage request;
         private HttpResponseMessage response;
         private long received;
+        private string contentType;
         private UnityWebRequestAsyncOperation operation;
 
         public string url { get; }
@@ -75,15 +76,12 @@ namespace UnityEngine.Networking
             else request.Headers.TryAddWithoutValidation(name, value);
         }
 
-        private string contentType;
-
         public string GetResponseHeader(string name)
         {
-            var headers = response;
-            if (headers == null) return null;
-            if (headers.Headers.TryGetValues(name, out var values)) return string.Join(",", values);
-            if (name.Equals("Content-Length", StringComparison.OrdinalIgnoreCase)) return headers.Content.Headers.ContentLength?.ToString();
-            return headers.Content.Headers.TryGetValues(name, out values) ? string.Join(",", values) : null;
+            if (response == null) return null;
+            if (response.Headers.TryGetValues(name, out var values)) return string.Join(",", values);
+            if (name.Equals("Content-Length", StringComparison.OrdinalIgnoreCase)) return response.Content.Headers.ContentLength?.ToString();
+            return response.Content.Headers.TryGetValues(name, out values) ? string.Join(",", values) : null;
         }
 
         // Part en arrière-plan : l'opération se termine d'elle-même, même si personne n'attend

@@ -155,6 +155,14 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction<T0> call) => runtime.Add(call);
         public void Invoke(T0 arg0) => InvokeAll(arg0);
+
+        // Comme dans Unity : changer la valeur d'un contrôle prévient ses écouteurs, seulement si elle change
+        internal void Change(ref T0 current, T0 value)
+        {
+            if (EqualityComparer<T0>.Default.Equals(current, value)) return;
+            current = value;
+            Invoke(value);
+        }
     }
 }
 
@@ -191,13 +199,7 @@ namespace UnityEngine.UI
         public float value
         {
             get => current;
-            set
-            {
-                if (wholeNumbers) value = Mathf.RoundToInt(value);
-                if (current == value) return;
-                current = value;
-                onValueChanged.Invoke(value);
-            }
+            set => onValueChanged.Change(ref current, wholeNumbers ? Mathf.RoundToInt(value) : value);
         }
     }
 
@@ -210,12 +212,7 @@ namespace UnityEngine.UI
         public bool isOn
         {
             get => current;
-            set
-            {
-                if (current == value) return;
-                current = value;
-                onValueChanged.Invoke(value);
-            }
+            set => onValueChanged.Change(ref current, value);
         }
     }
 
@@ -295,12 +292,7 @@ namespace TMPro
         public string text
         {
             get => current;
-            set
-            {
-                if (current == value) return;
-                current = value;
-                onValueChanged.Invoke(value);
-            }
+            set => onValueChanged.Change(ref current, value);
         }
     }
 
@@ -322,12 +314,7 @@ namespace TMPro
         public int value
         {
             get => current;
-            set
-            {
-                if (current == value) return;
-                current = value;
-                onValueChanged.Invoke(value);
-            }
+            set => onValueChanged.Change(ref current, value);
         }
     }
 }
