@@ -178,7 +178,6 @@ public static class Program
         // Prefabs : catégorie, tuile de jeu, bouton de catégorie, remplissage, ami
         var category = Add<CategoryLink>("Category", prefabs);
         ((RectTransform)category.transform).rect = new Rect(0, 0, 1280, 400);
-        category.transform.localPosition = new Vector3(0, -200, 0);
         category.categoryTitle = Text("Title", category.transform);
         var grid = Node("Games", category.transform, true, 1240, 360);
         grid.AddComponent<GridLayoutGroup>();

@@ -233,8 +233,8 @@ public class JobTests
         var content = GameManager.Instance.scrollRect.content;
         Do("click Categories/Réflexion");
         Wait(0.4);
-        Assert.InRange(content.anchoredPosition.y, -14.9f, -0.1f);
-        Run(() => content.anchoredPosition.y == -15f);
+        Assert.InRange(content.anchoredPosition.y, 0.1f, 404.9f);
+        Run(() => content.anchoredPosition.y == 405f);
     }
 
     [Fact]

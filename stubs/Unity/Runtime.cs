@@ -263,15 +263,18 @@ namespace UnityEngine
 
         private static string Describe(Component component) => component switch
         {
-            TMP_Text text => $"text=\"{text.text}\"" + (text.enableVertexGradient ? " gradient" : ""),
+            TMP_Text text => $"text=\"{text.text}\"" + (text.enableVertexGradient ? " gradient" : "") + $" fontSize={text.fontSize:0.##}",
             TMP_InputField input => $"input=\"{input.text}\"",
             TMP_Dropdown dropdown => $"value={dropdown.value}",
             Slider slider => $"value={slider.value:0.##}",
             Toggle toggle => $"isOn={toggle.isOn}",
             Button button => button.interactable ? "button" : "button(non interactable)",
-            Image image => image.sprite ? $"sprite={image.sprite.name}" + (image.enabled ? "" : " (masquée)") : image.enabled ? null : "(masquée)",
+            Image image => image.sprite ? $"sprite={image.sprite.name}" + (image.enabled ? "" : " (masquée)") + $" size={image.rectTransform.sizeDelta}" : image.enabled ? null : "(masquée)",
             Animator animator => animator.State(),
             CanvasGroup group => $"alpha={group.alpha:0.##}",
+            ScrollRect scroll => $"content.y={scroll.content.anchoredPosition.y:0.##}",
+            GridLayoutGroup grid => $"cellSize={grid.cellSize}",
+            CanvasScaler scaler => $"referenceResolution={scaler.referenceResolution}",
             _ => null
         };
     }

@@ -94,7 +94,19 @@ namespace UnityEngine
 
     public class Canvas : Behaviour
     {
-        public static void ForceUpdateCanvases() { }
+        // Mise en page des VerticalLayoutGroup actifs : enfants actifs du haut vers le bas, localPosition.y au centre de chacun
+        public static void ForceUpdateCanvases()
+        {
+            foreach (var group in FindObjectsOfType<UI.VerticalLayoutGroup>(false).Where(group => group.enabled))
+            {
+                var top = 0f;
+                foreach (var child in group.transform.children.Where(child => child.gameObject.activeSelf).OfType<RectTransform>())
+                {
+                    child.localPosition = new Vector3(child.localPosition.x, -top - child.rect.height / 2, child.localPosition.z);
+                    top += child.rect.height + group.spacing;
+                }
+            }
+        }
     }
 
     public class CanvasGroup : Behaviour
