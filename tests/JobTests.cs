@@ -70,6 +70,24 @@ public class JobTests
     }
 
     [Fact]
+    public void FailedGamesDataRequestUsesTheCacheAndAnUnreadableCacheOpensTheErrorScreen()
+    {
+        using var launcher = new Launcher(online: false);
+        launcher.CopyFromServer("darklauncher/games_data.json");
+        var server = new StubServer(new Uri(launcher.WebHost).Port, "Alpha 1.0", Directory.CreateTempSubdirectory("vide").FullName);
+        server.Start();
+        launcher.Load();
+        Assert.Contains("GET Data/darklauncher/games_data.json -> 404", Log);
+        Assert.Equal("Shadow Run", Tile("Shadowrun").gameTitles[0].text);
+        Assert.DoesNotContain("JsonReaderException", Log);
+
+        File.WriteAllText(launcher.PathOf("darklauncher", "games_data.json"), "<html>");
+        launcher.Load();
+        Assert.StartsWith("Erreur : \"<i>Unexpected character encountered", ErrorManager.Instance.titleErrorText.text);
+        server.Stop();
+    }
+
+    [Fact]
     public void RegisterChecksTheFieldsThenSignsIn()
     {
         using var launcher = new Launcher().Load();
@@ -162,6 +180,13 @@ public class JobTests
         Run(() => !entry);
         Assert.True(Tile("NightRacer").gamePlay.gameObject.activeSelf);
         Assert.Equal("Installé", Tile("NightRacer").gameState.sprite.name);
+
+        // Une extraction qui échoue (un fichier d'avant déjà là) mène à l'écran d'erreur, pas à un jeu installé
+        Directory.CreateDirectory(launcher.PathOf("Shadowrun", "Shadowrun alpha 1.0"));
+        File.WriteAllText(launcher.PathOf("Shadowrun", "Shadowrun alpha 1.0", "Shadowrun.sh"), "");
+        Click(Tile("Shadowrun").gameDownload);
+        Run(() => ErrorManager.Instance);
+        Assert.Contains("Shadowrun.sh' already exists", ErrorManager.Instance.titleErrorText.text);
     }
 
     [Fact]
@@ -360,7 +385,9 @@ public class JobTests
         Assert.Equal("<b>Test()</b>\n<u>url:</u> `x`", ErrorManager.Instance.debugErrorText.text);
         Run(() => ErrorManager.Instance.updateButton.button.interactable && Log.Contains("Ping successful!"));
         Do("click Update");
+        Do("click Update");
         Run(() => Player.quitting && File.Exists(launcher.PathOf("darklauncher", "Update DarkLauncher.exe")));
+        Assert.Single(Log.Split('\n'), line => line == "Added");
         Do("click Restart");
         Run(() => GameManager.Instance && !LoadingScreen.Instance.GetComponent<Image>().enabled);
         Assert.False(ErrorManager.Instance);

@@ -11,6 +11,7 @@ public class RuleTests
         using var launcher = new Launcher(online: false);
         var game = new GameData { name = "Shadowrun", version = "Alpha 1.0" };
         Directory.CreateDirectory(launcher.PathOf("darklauncher"));
+        Directory.CreateDirectory(launcher.PathOf("Unity", "Analytics"));
         Assert.Equal(State.NeedDownload, Download.IsDownloaded(game).Item1);
         Directory.CreateDirectory(launcher.PathOf("Shadowrun", "Shadowrun alpha 0.9"));
         Assert.Equal(System.Tuple.Create(State.NeedUpdate, "alpha 0.9", "Alpha 1.0"), Download.IsDownloaded(game));

@@ -300,6 +300,17 @@ public class GameManager : MonoBehaviour
         {
             UnityEngine.Debug.Log(e);
             
+            // Les données gardées sur le disque sont illisibles elles aussi : rien sur quoi se replier
+            if (data == localData)
+            {
+                Utilities.Error(e.Message, new []
+                {
+                    "<b>OnGameDataDownloadComplete()</b>",
+                    $"<u>error:</u> {e.Message}",
+                });
+                return;
+            }
+            
             SwitchToOfflineMode();
             OnGameDataDownloadComplete(GetLocalData());
             return;

@@ -99,6 +99,7 @@ public class ErrorManager : MonoBehaviour
             return;
         }
         
+        downloading = true;
         DownloadLauncherUpdate("darklauncher", "Update DarkLauncher.exe", null, OnUpdateLauncherDownloadComplete);
     }
     
@@ -227,6 +228,7 @@ public class ErrorManager : MonoBehaviour
         downloadButton.interactable = false;
         SetDownloadDropdown(false);
         downloadDropdownAnim.SetBool(Downloading, false);
+        downloading = false;
     }
     
     static void SaveToFile(byte[] data, string subdir, string fileName)

@@ -42,7 +42,9 @@ public static class Download
                 case UnityWebRequest.Result.ConnectionError:
                 case UnityWebRequest.Result.ProtocolError:
                     yield return null;
-                    onCompleted?.Invoke(Path.Combine(Application.persistentDataPath, subdir, fileName));
+                    // Le fichier gardé sur le disque : son chemin pour une archive, une image ou un exe, son texte sinon
+                    var localPath = Path.Combine(Application.persistentDataPath, subdir, fileName);
+                    onCompleted?.Invoke(Path.GetExtension(fileName).ToLower() is ".zip" or ".png" or ".exe" ? localPath : File.ReadAllText(localPath));
                     break;
                 default:
                     if (webRequest.result != UnityWebRequest.Result.Success)
@@ -208,7 +210,21 @@ public static class Download
                             yield return null;
                         }
 
-                        downloadDataLink.StartDestroy(downloadDatas.Count <= 1);
+                        if (unzipTask.IsFaulted)
+                        {
+                            var unzipError = unzipTask.Exception.InnerException.Message;
+                            Utilities.Error(unzipError, new []
+                            {
+                                $"<b>IDownloadGame()</b>",
+                                $"<u>url:</u> `{url}`",
+                                $"<u>error:</u> {unzipError}",
+                                $"<u>filePath:</u> {filePath}",
+                            });
+                        }
+                        else
+                        {
+                            downloadDataLink.StartDestroy(downloadDatas.Count <= 1);
+                        }
                     }
                 }
                 else
@@ -322,6 +338,7 @@ public static class Download
             foreach (var subdir in subdirs)
             {
                 var args = Path.GetFileName(subdir).Split(" ");
+                if (args.Length < 3) continue;
                 var name = args[0];
                 var version = $"{args[1]} {args[2]}";
                 
