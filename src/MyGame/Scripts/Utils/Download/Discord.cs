@@ -67,14 +67,14 @@ public static class Discord
             });
         }
 
-        var json = new h<Embed[]>(
+        var json = new WebhookBody<Embed[]>(
             new [] { embed }
         );
 
         // Sérialiser en JSON
-        var jsonData = Newtonsoft.Json.JsonConvert.SerializeObject(json);;
+        var jsonData = Newtonsoft.Json.JsonConvert.SerializeObject(json);
         
-        var request = new UnityWebRequest($"https://discord.com/api/webhooks/WEBHOOK_ID/WEBHOOK_TOKEN", "POST");
+        var request = new UnityWebRequest(GameManager.BugReportWebhookUrl, "POST");
         var bodyRaw = new UTF8Encoding().GetBytes(jsonData);
         request.uploadHandler = new UploadHandlerRaw(bodyRaw);
         request.downloadHandler = new DownloadHandlerBuffer();
@@ -145,11 +145,11 @@ public static class Discord
 
 // Corps du webhook : Discord attend {"embeds": [...]}
 [System.Serializable]
-public class h<T>
+public class WebhookBody<T>
 {
     public T embeds { get; set; }
 
-    public h(T embeds)
+    public WebhookBody(T embeds)
     {
         this.embeds = embeds;
     }
