@@ -11,7 +11,7 @@ public class GridLayoutUpdater : MonoBehaviour
     private GridLayoutGroup gridLayoutGroup;
     private bool layoutNeedsUpdate;
     
-        private System.Collections.IEnumerator Start()
+    private System.Collections.IEnumerator Start()
     {
         gridLayoutGroup = GetComponent<GridLayoutGroup>();
         
