@@ -465,9 +465,9 @@ public class GameManager : MonoBehaviour
         if (remainingGamesToProcess > 0) return;
         
         // add update launcher
-        var isLauncherUpdated = !Download.IsLauncherUpToDate();
-        updateCategory.SetActive(isLauncherUpdated);
-        updateButton.gameObject.SetActive(isLauncherUpdated);
+        var isLauncherOutdated = !Download.IsLauncherUpToDate();
+        updateCategory.SetActive(isLauncherOutdated);
+        updateButton.gameObject.SetActive(isLauncherOutdated);
         
         CreateEmptyFiller();
         LoadingScreen.Instance.Hide(false);
@@ -487,9 +487,9 @@ public class GameManager : MonoBehaviour
         if (remainingGamesToProcess > 0) return;
         
         // add update launcher
-        var isLauncherUpdated = !Download.IsLauncherUpToDate();
-        updateCategory.SetActive(isLauncherUpdated);
-        updateButton.gameObject.SetActive(isLauncherUpdated);
+        var isLauncherOutdated = !Download.IsLauncherUpToDate();
+        updateCategory.SetActive(isLauncherOutdated);
+        updateButton.gameObject.SetActive(isLauncherOutdated);
         
         // add the last filler
         CreateEmptyFiller();
