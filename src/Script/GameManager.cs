@@ -2,21 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Net.Sockets;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using PimDeWitte.UnityMainThreadDispatcher;
 using UnityEngine;
 using UnityEngine.UI;
 using Debug = UnityEngine.Debug;
-using File = System.IO.File;
-using Object = UnityEngine.Object;
-using Random = UnityEngine.Random;
 using TMPro;
-using UnityEngine.Serialization;
-using static UnityEngine.Object;
 
 public class GameManager : MonoBehaviour
 {
@@ -126,12 +116,12 @@ public class GameManager : MonoBehaviour
         var localDataPath = Path.Combine(Application.persistentDataPath, "darklauncher");
         if (Debug.isDebugBuild)
         {
-            UnityEngine.Debug.Log("Mode Development Build détecté.");
+            Debug.Log("Mode Development Build détecté.");
             localDataPath = Path.Combine(localDataPath, "games_data preview.json");
         }
         else
         {
-            UnityEngine.Debug.Log("Mode Build normal détecté.");
+            Debug.Log("Mode Build normal détecté.");
             localDataPath = Path.Combine(localDataPath, "games_data.json");
         }
 
@@ -163,12 +153,12 @@ public class GameManager : MonoBehaviour
             
             if (Debug.isDebugBuild)
             {
-                UnityEngine.Debug.Log("Mode Development Build détecté.");
+                Debug.Log("Mode Development Build détecté.");
                 Download.DownloadInstantData("darklauncher", "games_data preview.json", OnGameDataDownloadComplete);
             }
             else
             {
-                UnityEngine.Debug.Log("Mode Build normal détecté.");
+                Debug.Log("Mode Build normal détecté.");
                 Download.DownloadInstantData("darklauncher", "games_data.json", OnGameDataDownloadComplete);
             }
             
@@ -221,10 +211,7 @@ public class GameManager : MonoBehaviour
                 // Afficher ou utiliser le chemin du dossier parent
                 Debug.Log("Le chemin du dossier parent de l'exécutable est : " + parentDirectoryPath);
             
-                // Définir le chemin de destination
-                string destinationFilePath = parentDirectoryPath;
-
-                success = Utilities.StartProcessAsAdmin(filePath, $"\"{destinationFilePath}\"");
+                success = Utilities.StartProcessAsAdmin(filePath, $"\"{parentDirectoryPath}\"");
             }
         }
         
@@ -298,7 +285,7 @@ public class GameManager : MonoBehaviour
         }
         catch (Exception e)
         {
-            UnityEngine.Debug.Log(e);
+            Debug.Log(e);
             
             // Les données gardées sur le disque sont illisibles elles aussi : rien sur quoi se replier
             if (data == localData)
