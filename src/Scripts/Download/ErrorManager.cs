@@ -167,7 +167,7 @@ public class ErrorManager : MonoBehaviour
         downloadSumSlider.value = 0;
         targetValue = 0;
         
-        var url = "https://launcher-server.example/Data/" + subdir + "/" + fileName;
+        var url = GameManager.BaseDownloadUrl + subdir + "/" + fileName;
         using (UnityWebRequest webRequest = UnityWebRequest.Get(url))
         {
             webRequest.downloadHandler = new DownloadHandlerBuffer();

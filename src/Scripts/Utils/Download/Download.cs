@@ -27,7 +27,7 @@ public static class Download
     
     private static IEnumerator IDownloadInstantData(string subdir, string fileName, System.Action<string> onCompleted)
     {
-        var url = $"https://launcher-server.example/Data/{subdir}/{fileName}";
+        var url = $"{GameManager.BaseDownloadUrl}{subdir}/{fileName}";
         using (var webRequest = UnityWebRequest.Get(url))
         {
             webRequest.timeout = 3;
@@ -127,7 +127,7 @@ public static class Download
 
         var startTime = Time.time;
 
-        var url = $"https://launcher-server.example/Data/{subdir}/{fileName}";
+        var url = $"{GameManager.BaseDownloadUrl}{subdir}/{fileName}";
         using (var webRequest = UnityWebRequest.Get(url))
         {
             webRequest.downloadHandler = new DownloadHandlerBuffer();
