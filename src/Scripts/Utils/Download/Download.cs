@@ -423,7 +423,7 @@ public static class Download
     
     public static bool IsDownloading(GameData gameData)
     {
-        return downloadDatas.Any(downloadData => (object)downloadData.downloadGameData == gameData);
+        return downloadDatas.Any(downloadData => downloadData.downloadGameData == gameData);
     }
 
     public static float GetDownloadSum()
