@@ -102,8 +102,8 @@ public static class Download
 
     private static IEnumerator IDownloadGame(string subdir, string fileName, GameData gameData, System.Action<string> onCompleted = null)
     {
-        var downloadDataLinkPrefab = Object.Instantiate(GameManager.Instance.downloadDataPrefab, GameManager.Instance.downloadDataContainer);
-        var downloadDataLink = downloadDataLinkPrefab.GetComponent<DownloadDataLink>();
+        var downloadDataObject = Object.Instantiate(GameManager.Instance.downloadDataPrefab, GameManager.Instance.downloadDataContainer);
+        var downloadDataLink = downloadDataObject.GetComponent<DownloadDataLink>();
 
         var downloadData = new DownloadData
         {
@@ -328,7 +328,7 @@ public static class Download
         return IsDownloaded(game.name, game.version);
     }
     
-    private static System.Tuple<State, string, string> IsDownloaded(string filePath, string fileVersion)
+    private static System.Tuple<State, string, string> IsDownloaded(string gameName, string gameVersion)
     {
         var directories = Directory.GetDirectories(Application.persistentDataPath);
 
@@ -337,18 +337,18 @@ public static class Download
             var subdirs = Directory.GetDirectories(directory);
             foreach (var subdir in subdirs)
             {
-                var args = Path.GetFileName(subdir).Split(" ");
-                if (args.Length < 3) continue;
-                var name = args[0];
-                var version = $"{args[1]} {args[2]}";
+                var nameParts = Path.GetFileName(subdir).Split(" ");
+                if (nameParts.Length < 3) continue;
+                var name = nameParts[0];
+                var version = $"{nameParts[1]} {nameParts[2]}";
                 
-                if (name == filePath)
+                if (name == gameName)
                 {
-                    return System.Tuple.Create(version == fileVersion.ToLower() ? State.NoNeed : State.NeedUpdate, version, fileVersion);
+                    return System.Tuple.Create(version == gameVersion.ToLower() ? State.NoNeed : State.NeedUpdate, version, gameVersion);
                 }
             }
         }
-        return System.Tuple.Create(State.NeedDownload, "", fileVersion);
+        return System.Tuple.Create(State.NeedDownload, "", gameVersion);
     }
 
     private static bool haveCheckedLauncherVersion;
@@ -396,17 +396,17 @@ public static class Download
         
         foreach (var directory in directories)
         {
-            var check = Path.GetFileName(directory).Split(" ");
-            var check2 = Path.GetFileName(filePath).Split(" ");
+            var directoryNameParts = Path.GetFileName(directory).Split(" ");
+            var folderNameParts = Path.GetFileName(filePath).Split(" ");
             
-            if (check[0] != check2[0]) continue;
+            if (directoryNameParts[0] != folderNameParts[0]) continue;
             
             foreach (var file in Directory.GetFiles(directory))
             {
                 var fileName = Path.GetFileName(file);
-                var args = check2[0];
-                var fileWithPng = $"{args}.png";
-                var fileWithPngBig = $"{args} big.png";
+                var gameName = folderNameParts[0];
+                var fileWithPng = $"{gameName}.png";
+                var fileWithPngBig = $"{gameName} big.png";
                 
                 if (fileName != fileWithPng && fileName != fileWithPngBig)
                     File.Delete(file);
