@@ -31,13 +31,13 @@ public class SettingsManager : MonoBehaviour
     public delegate void SettingChangedEventHandler(string settingName, object newValue);
     public event SettingChangedEventHandler OnSettingChanged;
     
-    private string settingsFilePath;
+    private string settingsDirectoryPath;
 
     void Awake()
     {
         Instance = this;
         
-        settingsFilePath = Path.Combine(Application.persistentDataPath, "darklauncher");
+        settingsDirectoryPath = Path.Combine(Application.persistentDataPath, "darklauncher");
         LoadSettings();
     }
 
@@ -51,7 +51,7 @@ public class SettingsManager : MonoBehaviour
 
     void LoadSettings()
     {
-        string path = Path.Combine(settingsFilePath, "settings.json");
+        string path = Path.Combine(settingsDirectoryPath, "settings.json");
         if (File.Exists(path))
         {
             string json = File.ReadAllText(path);
@@ -66,12 +66,12 @@ public class SettingsManager : MonoBehaviour
 
     void SaveSettings()
     {
-        if (!Directory.Exists(settingsFilePath))
+        if (!Directory.Exists(settingsDirectoryPath))
         {
-            Directory.CreateDirectory(settingsFilePath);
+            Directory.CreateDirectory(settingsDirectoryPath);
         }
         
-        string path = Path.Combine(settingsFilePath, "settings.json");
+        string path = Path.Combine(settingsDirectoryPath, "settings.json");
         string json = JsonUtility.ToJson(settings, true);
         File.WriteAllText(path, json);
     }
