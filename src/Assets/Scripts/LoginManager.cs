@@ -214,13 +214,13 @@ public class LoginManager : MonoBehaviour
     
     IEnumerator GetFriends()
     {
-        yield return StartCoroutine(AccountManager.GetFriends(accountInfo =>
+        yield return StartCoroutine(AccountManager.GetFriends(friendsInfo =>
         {
-            if (accountInfo != null)
+            if (friendsInfo != null)
             {
                 try
                 {
-                    FriendsData friendsData = JsonUtility.FromJson<FriendsData>(accountInfo);
+                    FriendsData friendsData = JsonUtility.FromJson<FriendsData>(friendsInfo);
 
                     if (friendsData != null && friendsData.data != null)
                     {
