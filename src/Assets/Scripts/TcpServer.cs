@@ -114,11 +114,11 @@ public class TcpServer : MonoBehaviour
         }
     }
 
-    private void AddPopupOnMainThread(string gameName)
+    private void AddPopupOnMainThread(string message)
     {
         try
         {
-            var parts = gameName.Split('/');
+            var parts = message.Split('/');
             if (parts.Length > 1 && parts[0] == "start")
             {
                 Debug.Log($"Ajout d'un popup pour le jeu : {parts[1]}");
@@ -126,7 +126,7 @@ public class TcpServer : MonoBehaviour
             }
             else
             {
-                Debug.LogWarning($"Message reçu dans un format inattendu : {gameName}");
+                Debug.LogWarning($"Message reçu dans un format inattendu : {message}");
             }
         }
         catch (Exception ex)
