@@ -66,8 +66,8 @@ public class CommandLineHandler : MonoBehaviour
     }
 
     // Méthode pour gérer la commande "start"
-    void StartCommand(string args)
+    void StartCommand(string gameName)
     {
-        popupManager.AddPopup(args);
+        popupManager.AddPopup(gameName);
     }
 }
