@@ -76,10 +76,10 @@ public class GameLink : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
     {
         var anchorSize = GetComponent<RectTransform>().rect.size;
         
-        var wr = sprite.rect.width / anchorSize.x;
-        var hr = sprite.rect.height / anchorSize.y;
+        var widthRatio = sprite.rect.width / anchorSize.x;
+        var heightRatio = sprite.rect.height / anchorSize.y;
 
-        if (wr <= hr)
+        if (widthRatio <= heightRatio)
         {
             var ratio = anchorSize.x / sprite.rect.width;
             var newHeight = sprite.rect.height * ratio;
